@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Management.Automation;
 using Microsoft.Expression.Encoder;
+using Job = Microsoft.Expression.Encoder.Job;
 using System.Text;
 
 using System.Drawing;
@@ -107,7 +108,7 @@ namespace ExpressionAutomation
     /// <summary>
     /// This is a custom cmdlet that integrates the combining functionality into Windows PowerShell.
     /// </summary>
-    [Cmdlet(VerbsData.Combine, "Media")]
+    [Cmdlet("Combine", "Media")]
     public class CombineMediaCmdlet : PSCmdlet
     {
         /// <summary>
