@@ -8,6 +8,7 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.Json;
 using Microsoft.Expression.Encoder.Profiles;
 
@@ -161,11 +162,12 @@ namespace Microsoft.Expression.Encoder
             JsonElement root = JsonDocument.Parse(json).RootElement;
             foreach (JsonElement stream in root.GetProperty("streams").EnumerateArray())
             {
-                if (stream.GetProperty("codec_type").GetString() == "audio")
+                string type = stream.GetProperty("codec_type").GetString();
+                if (type == "audio")
                 {
                     HasAudio = true;
                 }
-                else if (stream.GetProperty("codec_type").GetString() == "video")
+                else if (type == "video")
                 {
                     VideoStreams.Add(new VideoStream { VideoSize = new Size(stream.GetProperty("width").GetInt32(), stream.GetProperty("height").GetInt32()) });
                     if (VideoStreams.Count == 1 && stream.TryGetProperty("bit_rate", out JsonElement bitrate))
@@ -200,19 +202,19 @@ namespace Microsoft.Expression.Encoder
             }
             using Process process = Process.Start(info);
             System.Threading.Tasks.Task<string> error = process.StandardError.ReadToEndAsync();
-            string output = "";
+            StringBuilder output = new StringBuilder();
             string line;
             while ((line = process.StandardOutput.ReadLine()) != null)
             {
                 onLine?.Invoke(line);
-                output += line + "\n";
+                output.AppendLine(line);
             }
             process.WaitForExit();
             if (process.ExitCode != 0)
             {
                 throw new InvalidOperationException(error.Result.Trim());
             }
-            return output;
+            return output.ToString();
         }
     }
 }
